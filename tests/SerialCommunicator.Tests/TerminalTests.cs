@@ -36,6 +36,8 @@ namespace SerialCommunicator.Tests
 		public void Dispose()
 		{
 			this.socat.Kill();
+			this.socat.WaitForExit();
+			Directory.Delete( this.Dir, true );
 		}
 	}
 
