@@ -100,6 +100,13 @@ namespace SerialCommunicator.Tests
 
 		private void OpenPort( int port ) { PortMenu( 1 ).MenuItems[port - 1].PerformClick(); }
 
+		private void StartWithCom1Open()
+		{
+			Start();
+			Configure( 1, 0, true );
+			OpenPort( 1 );
+		}
+
 		private static void Pump( Func<bool> until )
 		{
 			for ( int i = 0; i < 100 && !until(); i++ )
@@ -190,9 +197,7 @@ namespace SerialCommunicator.Tests
 		[Fact]
 		public void TransmitSendsEachTypedCharacterOrTheWholeTextOnSend()
 		{
-			Start();
-			Configure( 1, 0, true );
-			OpenPort( 1 );
+			StartWithCom1Open();
 			using ( FileStream other = OtherEnd() )
 			{
 				C( "txTextBox" ).Text = "h";
@@ -211,9 +216,7 @@ namespace SerialCommunicator.Tests
 		[Fact]
 		public void ReceivedShowsWhatArrivesAndClearEmptiesIt()
 		{
-			Start();
-			Configure( 1, 0, true );
-			OpenPort( 1 );
+			StartWithCom1Open();
 			using ( FileStream other = OtherEnd() )
 				other.Write( Encoding.ASCII.GetBytes( "ping" ), 0, 4 );
 			Pump( delegate { return C( "rxTextBox" ).Text == "ping"; } );
@@ -226,9 +229,7 @@ namespace SerialCommunicator.Tests
 		[Fact]
 		public void CloseDisablesTheControls()
 		{
-			Start();
-			Configure( 1, 0, true );
-			OpenPort( 1 );
+			StartWithCom1Open();
 			PortMenu( 2 ).PerformClick();
 			Assert.Equal( "Port COM1 closed.", C( "Status" ).Text );
 			Assert.False( C( "txTextBox" ).Enabled );
@@ -248,9 +249,7 @@ namespace SerialCommunicator.Tests
 		[Fact]
 		public void ExitClosesThePortAndTheWindow()
 		{
-			Start();
-			Configure( 1, 0, true );
-			OpenPort( 1 );
+			StartWithCom1Open();
 			this.term.Menu.MenuItems[0].MenuItems[0].PerformClick();
 			Assert.False( PortIsOpen() );
 			Assert.True( this.term.IsDisposed );
