@@ -60,11 +60,10 @@ namespace SerialCommunicator.Tests
 		}
 
 		// The window as Main makes it, shown so that its buttons click.
-		private Terminal Start()
+		private void Start()
 		{
 			this.term = new Terminal();
 			this.term.Show();
-			return this.term;
 		}
 
 		private Control C( string name ) { return this.term.Controls[name]; }
@@ -135,20 +134,19 @@ namespace SerialCommunicator.Tests
 
 		private bool PortIsOpen()
 		{
-			object port = typeof( Terminal ).GetField( "Port", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( this.term );
-			return (bool)port.GetType().GetProperty( "IsOpen" ).GetValue( port, null );
+			return ( (SerialPorts.SerialPort)typeof( Terminal ).GetField( "Port", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( this.term ) ).IsOpen;
 		}
 
 		[Fact]
 		public void MainOpensTheWindowWithThePortsListedAndControlsDisabled()
 		{
 			string status = null, open = null, configure = null;
-			bool txEnabled = true;
+			bool anyEnabled = true;
 			WhenShown( "Serial Communicator", delegate( Form f )
 			{
 				this.term = (Terminal)f;
 				status = C( "Status" ).Text;
-				txEnabled = C( "txTextBox" ).Enabled || C( "SendTx" ).Enabled || C( "txContinuous" ).Enabled || C( "rxCLR" ).Enabled;
+				anyEnabled = C( "txTextBox" ).Enabled || C( "SendTx" ).Enabled || C( "txContinuous" ).Enabled || C( "rxCLR" ).Enabled;
 				foreach ( MenuItem m in PortMenu( 1 ).MenuItems ) open += m.Text + " ";
 				foreach ( MenuItem m in PortMenu( 0 ).MenuItems ) configure += m.Text + " ";
 				f.Close();
@@ -156,7 +154,7 @@ namespace SerialCommunicator.Tests
 			typeof( Terminal ).GetMethod( "Main", BindingFlags.NonPublic | BindingFlags.Static ).Invoke( null, null );
 
 			Assert.Equal( "Program loaded: Configure and open port from menu above", status );
-			Assert.False( txEnabled );
+			Assert.False( anyEnabled );
 			Assert.Equal( "COM1 COM2 ", open );
 			Assert.Equal( "COM1 COM2 ", configure );
 		}
