@@ -100,6 +100,7 @@ namespace Serial_Communicator
 			// 
 			// BaudList
 			// 
+			this.BaudList.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.BaudList.Location = new System.Drawing.Point(80, 40);
 			this.BaudList.Name = "BaudList";
 			this.BaudList.Size = new System.Drawing.Size(121, 21);

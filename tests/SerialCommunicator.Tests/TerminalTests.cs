@@ -170,6 +170,15 @@ namespace SerialCommunicator.Tests
 			string[] lines = File.ReadAllLines( "Port2.cfg" );
 			Assert.Equal( "<Port Name>      :COM2:", lines[0] );
 			Assert.Equal( "<Baud Rate>      :9600", lines[1] );
+
+			// The baud list takes no typed text, so a short one cannot fail Save.
+			WhenShown( "Configure Port", delegate( Form f )
+			{
+				f.Controls["BaudList"].Text = "96";
+				( (Button)f.Controls["SaveBtn"] ).PerformClick();
+			} );
+			PortMenu( 0 ).MenuItems[1].PerformClick();
+			Assert.Equal( "<Baud Rate>      :110", File.ReadAllLines( "Port2.cfg" )[1] );
 		}
 
 		[Fact]
