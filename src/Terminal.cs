@@ -57,6 +57,7 @@ namespace Serial_Communicator
 		private System.ComponentModel.Container components = null;
 		private WithEvents Func;
 		private bool UseDefaultConfig = false;
+		private int txLength = 0;							// Transmit text length at its last change
 
 		//
 		// Functions called upon form creation...
@@ -503,9 +504,9 @@ namespace Serial_Communicator
 		private void SendTx_Click(object sender, System.EventArgs e)
 		{
 			// Convert.ToByte(char) throws OverflowException for characters above 255, so each
-			// character is sent as one byte only within that range.
+			// of those is sent as '?'.
 			for ( int i = 0; i < this.txTextBox.Text.Length; i++ )
-				this.Port.SendI ( System.Convert.ToByte(this.txTextBox.Text[i] ) );
+				this.Port.SendI ( System.Convert.ToByte(this.txTextBox.Text[i] > 255 ? '?' : this.txTextBox.Text[i] ) );
 		}
 
 		//
@@ -530,10 +531,12 @@ namespace Serial_Communicator
 
 		private void txTextBox_TextChanged(object sender, System.EventArgs e)
 		{
-			// Only the final character is sent on each change. A paste sends just its last
-			// character, and deleting text sends whatever character is now last.
+			// Each change sends the characters it added at the end, so a paste sends all of them
+			// and deleting text sends nothing. Characters above 255 go as '?', as in SendTx_Click.
 			if ( this.txContinuous.Checked && ( this.txTextBox.TextLength > 0 ) )
-				this.Port.SendI ( System.Convert.ToByte(this.txTextBox.Text[this.txTextBox.TextLength-1] ) );
+				for ( int i = this.txLength; i < this.txTextBox.TextLength; i++ )
+					this.Port.SendI ( System.Convert.ToByte(this.txTextBox.Text[i] > 255 ? '?' : this.txTextBox.Text[i] ) );
+			this.txLength = this.txTextBox.TextLength;
 		}
 	}
 }

@@ -209,14 +209,17 @@ namespace SerialCommunicator.Tests
 			{
 				C( "txTextBox" ).Text = "h";
 				C( "txTextBox" ).Text = "hi";
-				Assert.Equal( "hi", Read( other, 2 ) );
+				C( "txTextBox" ).Text = "hi there";			// a paste sends all it adds
+				C( "txTextBox" ).Text = "hi ther";			// a delete sends nothing
+				C( "txTextBox" ).Text = "hi ther\u20ac";		// above 255 goes as '?'
+				Assert.Equal( "hi there?", Read( other, 9 ) );
 
 				// A click on Continuously Transmit unchecks it and enables Send.
 				typeof( Control ).GetMethod( "OnClick", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( C( "txContinuous" ), new object[] { EventArgs.Empty } );
 				Assert.True( C( "SendTx" ).Enabled );
-				C( "txTextBox" ).Text = "hello";
+				C( "txTextBox" ).Text = "hello\u20ac";
 				( (Button)C( "SendTx" ) ).PerformClick();
-				Assert.Equal( "hello", Read( other, 5 ) );
+				Assert.Equal( "hello?", Read( other, 6 ) );
 			}
 		}
 
