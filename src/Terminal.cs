@@ -465,7 +465,10 @@ namespace Serial_Communicator
 						this.Status.Text = "Closing Port " + pname;	// Yet another place for errors to occur
 						Port.Close();
 						if ( !Port.Open ( b.PortNum ) )
+						{
 							this.Status.Text = "Port COM" + b.PortNum + " failed to open!  Have you configured the port?";
+							this.EnableComponents ( false );							// The old port is closed
+						}
 						else 
 						{
 							this.Status.Text = "Port " + pname + " closed and Port COM" + b.PortNum + " opened.";
