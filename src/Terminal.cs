@@ -364,6 +364,8 @@ namespace Serial_Communicator
 			this.rxTextBox.Enabled = enable;
 			this.rxCLR.Enabled = enable;
 			this.txContinuous.Enabled = enable;
+			if ( !enable )
+				this.Focus();							// Under mono a disabled box keeps the keys
 		}
 
 		//

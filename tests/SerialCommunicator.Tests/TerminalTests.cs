@@ -240,9 +240,11 @@ namespace SerialCommunicator.Tests
 		public void CloseDisablesTheControls()
 		{
 			StartWithCom1Open();
+			C( "txTextBox" ).Focus();
 			PortMenu( 2 ).PerformClick();
 			Assert.Equal( "Port COM1 closed.", C( "Status" ).Text );
 			Assert.False( C( "txTextBox" ).Enabled );
+			Assert.False( C( "txTextBox" ).Focused );			// else typing sends on the closed port
 			Assert.False( PortIsOpen() );
 		}
 
