@@ -76,7 +76,7 @@ namespace Serial_Communicator
 			this.SaveBtn.Size = new System.Drawing.Size(48, 24);
 			this.SaveBtn.TabIndex = 0;
 			this.SaveBtn.Text = "Save";
-			this.SaveBtn.Click += new System.EventHandler(this.button1_Click);
+			this.SaveBtn.Click += new System.EventHandler(this.SaveBtn_Click);
 			// 
 			// CancelBtn
 			// 
@@ -143,7 +143,7 @@ namespace Serial_Communicator
 		// serial port configuration information (borrowed prematurely from
 		// SerialPorts.cs)...
 		//
-		private void button1_Click(object sender, EventArgs e)
+		private void SaveBtn_Click(object sender, EventArgs e)
 		{
 			// FileMode.Create replaces any existing file of this name, so saving again for the
 			// same port discards the old settings.
