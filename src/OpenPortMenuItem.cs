@@ -48,20 +48,20 @@ namespace Serial_Communicator
 		public delegate void OpenPortEventHandler(object o, OpenPortEventArgs e);
 		public event OpenPortEventHandler PortClick;
 		//
-		// The Port index
+		// The COM port number
 		//
-		private int index;
+		private int portNum;
 		//
 		// A reference to the parent object (OpenPort menu)
 		//
 		private MenuItem parent;
 
 		/// <summary>
-		/// index is the COM number, not the item's position in the menu.
+		/// portNum is the COM number, not the item's position in the menu.
 		/// </summary>
-		public OpenPortMenuItem(int index, MenuItem parentMenu) : base()
+		public OpenPortMenuItem(int portNum, MenuItem parentMenu) : base()
 		{
-			this.index = index;
+			this.portNum = portNum;
 			this.parent = parentMenu;
 			// The item subscribes to its own event, so PortClick is never null unless that handler
 			// is removed. Its handler passes OpenPortEventArgs into the base OnClick, which raises
@@ -73,7 +73,7 @@ namespace Serial_Communicator
 		{
 			if(PortClick != null)
 			{
-				OpenPortEventArgs ev = new OpenPortEventArgs(this.index, this.parent);
+				OpenPortEventArgs ev = new OpenPortEventArgs(this.portNum, this.parent);
 				// Click subscribers run from inside this call and receive an OpenPortEventArgs as
 				// their EventArgs.
 				PortClick(this, ev);
